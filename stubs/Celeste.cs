@@ -113,10 +113,6 @@ namespace Celeste
         public void SetCounter(string counter, int value) {
             Counters[counter] = value;
         }
-
-        public void IncrementCounter(string counter) {
-            SetCounter(counter, GetCounter(counter) + 1);
-        }
     }
 
     /// <summary>

@@ -24,10 +24,12 @@ namespace Celeste.Mod.BondingHelper.Entities
             // An empty name falls back to the same default counter the collectibles use.
             counterName = data.Attr("counterName","").Equals("") ? "bondingHelper_defaultCounter" : data.Attr("counterName", "");
             Visible = false;
+            Tag = Tags.HUD;
         }
 
         public override void Render(){
             base.Render();
+            ActiveFont.Draw((Scene as Level).Session.GetCounter(counterName).ToString(), renderOffset, Color.White);
 
         }
 

@@ -9,7 +9,7 @@ using Celeste.Mod.Entities;
 namespace Celeste.Mod.BondingHelper.Entities
 {
     /// <summary>
-    /// Collectible that sets a flag, adds 1 to a session counter, and plays a fly-up or vanish
+    /// Collectible that sets a flag, adds its score to a session counter, and plays a fly-up or vanish
     /// effect with sparkles.
     /// </summary>
     [CustomEntity("BondingHelper/CustomCollectible")]
@@ -32,7 +32,6 @@ namespace Celeste.Mod.BondingHelper.Entities
             collected = false;
             collectFlag = data.Attr("collectFlag","").Equals("") ? null : data.Attr("collectFlag", "");
             counterName = data.Attr("counterName", "").Equals("") ? "bondingHelper_defaultCounter" : data.Attr("counterName", ""); ;
-            // scoreValue is read but the increment below always adds 1.
             score = data.Int("scoreValue", 1);
             fruit = data.Bool("fruit", false);
             Persistent = data.Bool("persistent", false);
@@ -55,7 +54,7 @@ namespace Celeste.Mod.BondingHelper.Entities
                 }
                 // Fruit-mode pickups set the flag but do not count.
                 if (!fruit) {
-                    (Scene as Level).Session.IncrementCounter(counterName);
+                    (Scene as Level).Session.SetCounter(counterName, (Scene as Level).Session.GetCounter(counterName) + score);
                 }
 
                 if (!fruit) {
@@ -85,9 +84,8 @@ namespace Celeste.Mod.BondingHelper.Entities
 			while (p < 1f && !CollideCheck<Solid>()) {
 				Y = Calc.LerpSnap(origY, origY - 48f, Ease.CubeOut(p), 0.1f);
 				if (p > 0.5f) {
-					// CubeOut(p/2) only reaches about 0.875 at p=1, so the sprite never fully
-					// fades before it is hidden.
-					collectibleSprite.Color = origColor * (1f - Ease.CubeOut((p) / 2f));
+					// Over the second half the sprite fades from full to nothing.
+					collectibleSprite.Color = origColor * (1f - Ease.CubeOut((p - 0.5f) * 2f));
 				}
 				yield return null;
 				p += 2f * Engine.DeltaTime;
