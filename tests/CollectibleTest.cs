@@ -7,11 +7,9 @@ namespace Celeste.Mod.BondingHelper.Tests
 {
     public class CustomCollectibleTest : LevelTest
     {
-        private const string Player = """{"name": "player", "id": 1, "x": 20, "y": 170},""";
-
         [Fact]
         public void TouchSetsTheFlagAddsTheScoreOnceAndFliesUpFadingOut() {
-            Load(Player + """{"name": "BondingHelper/CustomCollectible", "id": 2, "x": 100, "y": 100, "values": {"collectFlag": "got", "counterName": "coins", "scoreValue": 5}},"""
+            Load(PlayerJson + """{"name": "BondingHelper/CustomCollectible", "id": 2, "x": 100, "y": 100, "values": {"collectFlag": "got", "counterName": "coins", "scoreValue": 5}},"""
                 + """{"name": "BondingHelper/CustomCollectible", "id": 3, "x": 200, "y": 100, "values": {"scoreValue": 3}}""");
             CustomCollectible coin = Get<CustomCollectible>();
             Sprite sprite = coin.Components.OfType<Sprite>().First();
@@ -35,7 +33,7 @@ namespace Celeste.Mod.BondingHelper.Tests
 
         [Fact]
         public void FruitCountsNothingAndHidesAtOnceAndPersistentOneDoesNotLoadAgain() {
-            Load(Player + """{"name": "BondingHelper/CustomCollectible", "id": 2, "x": 100, "y": 100, "values": {"collectFlag": "got", "fruit": true, "persistent": true}}""");
+            Load(PlayerJson + """{"name": "BondingHelper/CustomCollectible", "id": 2, "x": 100, "y": 100, "values": {"collectFlag": "got", "fruit": true, "persistent": true}}""");
             CustomCollectible fruit = Get<CustomCollectible>();
 
             MovePlayer(108, 120);

@@ -16,6 +16,8 @@ namespace Celeste.Mod.BondingHelper.Tests
     /// </summary>
     public abstract class LevelTest : IDisposable
     {
+        protected const string PlayerJson = """{"name": "player", "id": 1, "x": 20, "y": 170},""";
+        protected const string FloorJson = """{"name": "solid", "id": 2, "y": 170, "width": 320, "height": 10},""";
         protected readonly BondingHelperModule Module = new BondingHelperModule();
         protected Level Level;
         private LevelData data;
@@ -30,7 +32,7 @@ namespace Celeste.Mod.BondingHelper.Tests
         }
 
         protected Level Load(string entities, Session session = null) {
-            data = new LevelData(JsonDocument.Parse($$"""{"level": "test", "bounds": [1000, 500, 320, 180], "entities": [{{entities}}]}""").RootElement);
+            data = new LevelData(JsonDocument.Parse($$"""{"level": "test", "bounds": [1000, 500, 320, 180], "entities": [{{entities}}]}""", new JsonDocumentOptions { AllowTrailingCommas = true }).RootElement);
             return Retry(session ?? new Session());
         }
 

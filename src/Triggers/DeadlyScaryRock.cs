@@ -32,6 +32,7 @@ namespace Celeste.Mod.BondingHelper.Triggers
             this.debrisPath = debrisPath;
             this.breakSound = breakSound;
             this.ignoreSemisolids = ignoreSemisolids;
+            IgnoreJumpThrus = ignoreSemisolids;
             this.bounceable = bounceable;
             this.debrisCount = debrisCount;
 
@@ -101,9 +102,8 @@ namespace Celeste.Mod.BondingHelper.Triggers
                 // The first solid hit gives a small hop; the second one shatters the rock.
                 if (solidCollisions == 0) {
                     solidCollisions += 1;
-                    // With gravity 130 this adds 175 to speed.Y, so the sign follows speed.Y's
-                    // convention and is not an upward kick.
-                    speed += new Vector2(0f, -20f + gravity * 1.5f);
+                    // With gravity 130 this adds -215 to speed.Y, an upward kick.
+                    speed += new Vector2(0f, -20f - gravity * 1.5f);
                 }else if (solidCollisions > 0) {
                     SpawnDebris();
                     RemoveSelf();

@@ -21,8 +21,9 @@ namespace Celeste.Mod.BondingHelper.Triggers
 
         public KillWithARockTrigger(EntityData data, Vector2 offset) : base(data, offset)
         {
-            // Requires at least one node; only its X is used.
-            nodeX = data.Nodes[0].X;
+            // Requires at least one node; only its X is used, moved into world pixels like the
+            // level bounds the rock is placed against.
+            nodeX = data.Nodes[0].X + offset.X;
             rockPath = data.Attr("rockTexture", "BondingHelper/KillWithARock/defaultRock");
             debrisPath = data.Attr("debrisTexture", "BondingHelper/KillWithARock/defaultDebris");
             breakSound = data.Attr("breakSound", "event:/BondingHelper_RockBreak");
