@@ -44,9 +44,9 @@ namespace Celeste.Mod.BondingHelper.Triggers
         public override void Render() {
             if (HD) {
                 barBG.Draw(barOffset, Vector2.Zero, Color.White * alpha);
-                // In HD the icon can travel the full bar width, so at 100% it sits past the bar's
-                // right edge.
-                progressIcon.Draw(iconOffset + new Vector2(CalcDistPercent() * barBG.Width, 0), Vector2.Zero, Color.White * alpha);
+                // As in game pixels, the icon travels the bar width minus its own, so at 100% its
+                // right edge meets the bar's.
+                progressIcon.Draw(iconOffset + new Vector2(CalcDistPercent() * (barBG.Width - progressIcon.Width), 0), Vector2.Zero, Color.White * alpha);
             } else {
                 barBG.Draw(barOffset + (Scene as Level).Camera.Position, Vector2.Zero, Color.White * alpha);
                 // In game pixels the icon travel is bar width minus icon width, e.g. 100−8 gives
