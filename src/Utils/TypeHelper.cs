@@ -8,11 +8,11 @@ namespace Celeste.Mod.BondingHelper.Utils {
         private static Type[] AllEntityTypes;
 
         /// <summary>
-        /// Names match either a full type name or a short name, case-sensitively and with no
-        /// trimming, so "A, B" fails to match "B" because of the leading space.
+        /// Names match either a full type name or a short name, case-sensitively and trimmed of
+        /// surrounding spaces, so "A, B" matches "B".
         /// </summary>
         public static HashSet<Type> ParseTypeList(string list) {
-            string[] split = list.Split(',');
+            string[] split = list.Split(',', StringSplitOptions.TrimEntries);
             // The entity type list is built once and cached for every later call.
             if (AllEntityTypes == null) {
                 AllEntityTypes = Helpers.FakeAssembly.GetFakeEntryAssembly().GetTypes().Where((Type t) => t.IsSubclassOf(typeof(Entity))).ToArray();
