@@ -33,7 +33,6 @@ namespace Celeste
                 Entities.Add(new EntityData {
                     Name = e.GetProperty("name").GetString(),
                     ID = Int(e, "id"),
-                    Level = this,
                     Position = new Vector2(Int(e, "x"), Int(e, "y")),
                     Width = Int(e, "width"),
                     Height = Int(e, "height"),
@@ -54,7 +53,6 @@ namespace Celeste
     {
         public string Name;
         public int ID;
-        public LevelData Level;
         public Vector2 Position;
         public Vector2[] Nodes;
         public int Width;

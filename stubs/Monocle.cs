@@ -111,10 +111,8 @@ namespace Monocle
 
         public float X { get => Position.X; set => Position.X = value; }
         public float Y { get => Position.Y; set => Position.Y = value; }
-        public float Width => Collider?.Width ?? 0f;
-        public float Height => Collider?.Height ?? 0f;
-        public float Top => Y + (Collider?.Position.Y ?? 0f);
-        public Vector2 Center => Position + (Collider == null ? Vector2.Zero : Collider.Position + new Vector2(Width, Height) / 2f);
+        public float Top => Y + Collider.Position.Y;
+        public Vector2 Center => Position + Collider.Position + new Vector2(Collider.Width, Collider.Height) / 2f;
 
         public void Add(Component component) {
             Components.Add(component);
