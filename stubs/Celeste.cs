@@ -308,14 +308,14 @@ namespace Celeste
     /// </summary>
     public class SpriteBank
     {
-        private readonly string file;
+        private readonly XElement sprites;
 
         public SpriteBank(string file) {
-            this.file = file;
+            sprites = XDocument.Load(file).Root;
         }
 
         public Sprite Create(string id) {
-            XElement sprite = XDocument.Load(file).Root.Element(id) ?? throw new KeyNotFoundException("no sprite " + id);
+            XElement sprite = sprites.Element(id) ?? throw new KeyNotFoundException("no sprite " + id);
             XElement start = sprite.Elements().First(a => (string) a.Attribute("id") == (string) sprite.Attribute("start"));
             return new Sprite(GFX.Game[(string) sprite.Attribute("path") + (string) start.Attribute("path") + "00"]);
         }
