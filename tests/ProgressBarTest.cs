@@ -32,10 +32,13 @@ namespace Celeste.Mod.BondingHelper.Tests
         [Theory]
         [InlineData("false", "barBG", "progressIcon")]
         [InlineData("true", "barBGLarge", "progressIconLarge")]
-        public void TheIconRunsFromTheBarsLeftEndUntilItsRightEdgeMeetsTheBars(string hd, string barBG, string icon) {
+        public void TheBarIsCentredAndItsIconRunsFromTheBarsLeftEndUntilItsRightEdgeMeetsTheBars(string hd, string barBG, string icon) {
+            // The game's engine width is its 320 game pixels, not the HUD's 1920.
+            Monocle.Engine.Width = 320;
             Load(PlayerJson + BarTrigger(3, 0, $"\"HD\": {hd}, \"fadeInLength\": 0"));
 
             MovePlayer(20, 170);
+            Assert.Equal(hd == "true" ? (1920 - 800) / 2 : 1000 + (320 - 100) / 2, DrawnX(barBG));
             Assert.Equal(DrawnX(barBG), DrawnX(icon));
             MovePlayer(300, 170);
             Assert.Equal(DrawnX(barBG) + Width(barBG), DrawnX(icon) + Width(icon));

@@ -60,9 +60,9 @@ namespace Celeste.Mod.BondingHelper.Triggers
             iconYOffset = data.Float("iconYOffset", HD ? 20: 0);
             MTexture bgImage = GFX.Game[data.Attr("barBG", HD ? "BondingHelper/ProgressBar/barBGLarge" : "BondingHelper/ProgressBar/barBG")];
             progressIcon = GFX.Game[data.Attr("progressIcon", HD ? "BondingHelper/ProgressBar/progressIconLarge" : "BondingHelper/ProgressBar/progressIcon")];
-            // The bar is centred horizontally, using screen width capped at 1920 for HD and 320
-            // for game pixels; it is pinned to 0 if wider.
-            float renderX = ((HD ? Math.Min(1920, Engine.Width) : 320f) - bgImage.Width) / 2;
+            // The bar is centred horizontally, in the 1920-wide HUD space for HD and the 320 game
+            // pixels otherwise; it is pinned to 0 if wider.
+            float renderX = ((HD ? 1920f : 320f) - bgImage.Width) / 2;
             if (renderX < 0) { renderX = 0; }
             bar = new ProgressBar(renderX, barYOffset, iconYOffset, bgImage, progressIcon, start, end, orientation, HD);
             bar.displayed = false;
