@@ -31,12 +31,12 @@ namespace Celeste.Mod.BondingHelper.Entities
         {
             collected = false;
             collectFlag = data.Attr("collectFlag","").Equals("") ? null : data.Attr("collectFlag", "");
-            counterName = data.Attr("counterName", "").Equals("") ? "bondingHelper_defaultCounter" : data.Attr("counterName", ""); ;
+            counterName = data.Attr("counterName", "").Equals("") ? "bondingHelper_defaultCounter" : data.Attr("counterName", "");
             score = data.Int("scoreValue", 1);
             fruit = data.Bool("fruit", false);
             Persistent = data.Bool("persistent", false);
             this.id = id;
-            collectSound = data.Attr("collectSound", "").Equals("") ? "event:/BondingHelper_CollectableCollect" : data.Attr("collectSound", ""); ;
+            collectSound = data.Attr("collectSound", "").Equals("") ? "event:/BondingHelper_CollectableCollect" : data.Attr("collectSound", "");
 
             Add(collectibleSprite = GFX.SpriteBank.Create(data.Attr("spriteName", "").Equals("")? "bondingHelper_defaultCollectable" : data.Attr("spriteName", "")));
             base.Collider = new Hitbox(collectibleSprite.Width, collectibleSprite.Height, 0f, 0f);
@@ -100,7 +100,7 @@ namespace Celeste.Mod.BondingHelper.Entities
             Vector2 origCenter = Center;
             Random rng = new Random();
 
-            Entity[] sparkleSpriteArray = new Entity[5];
+            Entity[] sparkleEntities = new Entity[5];
             // Five sparkles spawn one per frame within ±66% of the sprite's size around its
             // centre, stay about 36 frames, then are removed one per frame.
             for (int i = 0; i < 5; i++)
@@ -108,9 +108,8 @@ namespace Celeste.Mod.BondingHelper.Entities
                 Entity entity = new Entity(origCenter);
                 Sprite sprite = GFX.SpriteBank.Create("bondingHelper_defaultSparkles");
                 entity.Add(sprite);
-                Vector2 sparklesPositionVector = origCenter + new Vector2(Calc.Range(rng, -xBound, xBound), Calc.Range(rng, -yBound, yBound));
-                entity.Position = sparklesPositionVector;
-                sparkleSpriteArray[i] = entity;
+                entity.Position = origCenter + new Vector2(Calc.Range(rng, -xBound, xBound), Calc.Range(rng, -yBound, yBound));
+                sparkleEntities[i] = entity;
                 Scene.Add(entity);
                 yield return null;
             }
@@ -118,10 +117,9 @@ namespace Celeste.Mod.BondingHelper.Entities
             {
                 yield return null;
             }
-            Entity[] array = sparkleSpriteArray;
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < sparkleEntities.Length; j++)
             {
-                array[j].RemoveSelf();
+                sparkleEntities[j].RemoveSelf();
                 yield return null;
             }
 
