@@ -44,8 +44,8 @@ namespace Celeste.Mod.BondingHelper.Triggers
             if (bounceable) {
                 // A 4px strip along the top of the rock lets the player bounce off it instead of
                 // dying.
-                Hitbox bouceBox = new Hitbox(rockImage.Width, 4f, 0f, 0f);
-                Add(new PlayerCollider(Bounce, bouceBox, null));
+                Hitbox bounceBox = new Hitbox(rockImage.Width, 4f, 0f, 0f);
+                Add(new PlayerCollider(Bounce, bounceBox, null));
             }
 
             killbox = new PlayerCollider(OnPlayer, null, null);
