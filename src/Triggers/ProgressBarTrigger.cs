@@ -91,17 +91,17 @@ namespace Celeste.Mod.BondingHelper.Triggers
             base.Awake(scene);
         }
 
-        private IEnumerator FadeInComponent(ProgressBar barImage) {
-            barImage.displayed = true;
+        private IEnumerator FadeInComponent(ProgressBar progressBar) {
+            progressBar.displayed = true;
             if (fadeInLength > 0) {
                 // Alpha eases in over fadeInLength seconds; zero or a negative value shows the bar
                 // at once.
                 for (float f = 0f; f < 1f; f += Engine.DeltaTime / fadeInLength) {
-                    barImage.alpha = Ease.CubeOut(f);
+                    progressBar.alpha = Ease.CubeOut(f);
                     yield return null;
                 }
             }
-            barImage.alpha = 1f;
+            progressBar.alpha = 1f;
         }
     }
 }
