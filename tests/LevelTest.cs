@@ -31,13 +31,13 @@ namespace Celeste.Mod.BondingHelper.Tests
             Module.Unload();
         }
 
-        protected Level Load(string entities, Session session = null) {
+        protected void Load(string entities) {
             data = new LevelData(JsonDocument.Parse($$"""{"level": "test", "bounds": [1000, 500, 320, 180], "entities": [{{entities}}]}""", new JsonDocumentOptions { AllowTrailingCommas = true }).RootElement);
-            return Retry(session ?? new Session());
+            Level = new Level(data, new Session());
         }
 
-        protected Level Retry(Session session = null) {
-            return Level = new Level(data, session ?? Level.Session);
+        protected void Retry() {
+            Level = new Level(data, Level.Session);
         }
 
         protected T Get<T>() where T : Entity {
